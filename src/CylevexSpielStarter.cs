@@ -158,13 +158,13 @@ public class CylevexSpielStarter : MonoBehaviour
                         Singleton<CylevexGameManager>.instance.SetInstrument(m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? ToeneFindenGameManager.ToeneFindenInstrument.Harfe : ToeneFindenGameManager.ToeneFindenInstrument.Ukulele);
                         break;
                     case CylevexGameManager.CylevexRaeume.Blasinstrumente:
-                        Singleton<CylevexGameManager>.instance.SetInstrument(m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? ToeneFindenGameManager.ToeneFindenInstrument.Genericflutes : ToeneFindenGameManager.ToeneFindenInstrument.Trompete);
+                        Singleton<CylevexGameManager>.instance.SetInstrument(m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? ToeneFindenGameManager.ToeneFindenInstrument.Blockfloete : ToeneFindenGameManager.ToeneFindenInstrument.Posaune);
                         break;
                     case CylevexGameManager.CylevexRaeume.Schlaginstrumente:
-                        Singleton<CylevexGameManager>.instance.SetInstrument(m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? ToeneFindenGameManager.ToeneFindenInstrument.Xylo : ToeneFindenGameManager.ToeneFindenInstrument.Drums);
+                        Singleton<CylevexGameManager>.instance.SetInstrument(m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? ToeneFindenGameManager.ToeneFindenInstrument.Xylophon : ToeneFindenGameManager.ToeneFindenInstrument.Schlagzeug);
                         break;
                     case CylevexGameManager.CylevexRaeume.Akustik:
-                        Singleton<CylevexGameManager>.instance.SetInstrument(m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? ToeneFindenGameManager.ToeneFindenInstrument.Tuningforks : ToeneFindenGameManager.ToeneFindenInstrument.Glasses);
+                        Singleton<CylevexGameManager>.instance.SetInstrument(m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? ToeneFindenGameManager.ToeneFindenInstrument.Stimmgabel : ToeneFindenGameManager.ToeneFindenInstrument.Glaeser);
                         break;
                 }
             }

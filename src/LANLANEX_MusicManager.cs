@@ -473,7 +473,7 @@ public class LANLANEX_MusicManager : MonoBehaviour {
     }
 
     private LANLANEX_MusicTheme FindMusic(string themeName) {
-        return null;
+        return listOfThemes.FirstOrDefault(theme => theme.name == themeName);
     }
 
     public void getTimings() {

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class MainMenuScene
+{
+    public static void Build()
+    {
+        Kit.Activate();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public static class Popups
+{
+    public static void RegisterAll()
+    {
+    }
+}

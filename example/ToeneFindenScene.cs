@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class ToeneFindenScene
+{
+    public static void Build()
+    {
+        Kit.Activate();
+    }
+}

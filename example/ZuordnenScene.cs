@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class ZuordnenScene
+{
+    public static void Build()
+    {
+        Kit.Activate();
+    }
+}

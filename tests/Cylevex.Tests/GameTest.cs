@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Linq;
+using Doozy.Engine.UI;
+using UnityEngine;
+using UnityStandIn;
+
+/// <summary>
+/// Each test starts from an empty world with its own PlayerPrefs file and the example's scenes
+/// and popups registered.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string prefsPath = Path.Combine(Path.GetTempPath(), "cylevex-test-" + Guid.NewGuid().ToString("N") + ".txt");
+
+    protected GameTest()
+    {
+        Host.Reset(prefsPath);
+        Host.EchoLog = false;
+        Scenes.RegisterAll();
+    }
+
+    /// <summary>Loads a scene and runs a few frames, so Awake, Start and the first Updates have run.</summary>
+    protected void Load(string scene)
+    {
+        Host.LoadScene(scene);
+        Frames(3);
+    }
+
+    protected static void Frames(int n, float dt = 1f / 60f) { Host.RunFrames(n, dt); }
+
+    /// <summary>Real-time frames, for game code that awaits Task.Delay.</summary>
+    protected static void Wait(float seconds) { Host.RunFor(seconds); }
+
+    protected static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+    /// <summary>The shown popup of that name, or null.</summary>
+    protected static UIPopup Popup(string name)
+    {
+        return UIPopup.VisiblePopups.FirstOrDefault(p => p != null && p.PopupName == name);
+    }
+
+    public void Dispose()
+    {
+        Host.Reset();
+        File.Delete(prefsPath);
+    }
+}
