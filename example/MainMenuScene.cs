@@ -6,4 +6,8 @@ public static class MainMenuScene
     {
         Kit.Activate();
     }
+
+    public static void RegisterPopups()
+    {
+    }
 }

@@ -6,4 +6,8 @@ public static class PuzzleScene
     {
         Kit.Activate();
     }
+
+    public static void RegisterPopups()
+    {
+    }
 }

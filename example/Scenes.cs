@@ -9,6 +9,8 @@ public static class Scenes
         Host.RegisterScene("ZUORDNEN", ZuordnenScene.Build);
         Host.RegisterScene("TOENE_FINDEN", ToeneFindenScene.Build);
         Host.RegisterScene("PUZZLE", PuzzleScene.Build);
-        Popups.RegisterAll();
+        MainMenuScene.RegisterPopups();
+        PuzzleScene.RegisterPopups();
+        GamePopups.RegisterAll();
     }
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public static class Popups
+public static class GamePopups
 {
     public static void RegisterAll()
     {
