@@ -18,7 +18,10 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, spatialBlend;
+        public float pitch = 1f, spatialBlend;
+        [SerializeField] float m_Volume = 1f;
+        /// <summary>Kept within 0..1, as Unity does.</summary>
+        public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public bool loop, mute, playOnAwake = true;
         public int priority = 128;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
