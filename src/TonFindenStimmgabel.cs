@@ -340,7 +340,8 @@ public class TonFindenStimmgabel : MonoBehaviour, IBeginDragHandler, IDragHandle
     /// </summary>
     public void OnPointerUp(PointerEventData eventData)
     {
-        // This ends the interaction on release even if the EventSystem never started a drag.
-        OnEndDrag(eventData);
+        // This ends the interaction on release when the EventSystem never started a drag; after a
+        // drag the EventSystem calls OnEndDrag itself.
+        if (!eventData.dragging) OnEndDrag(eventData);
     }
 }
