@@ -258,8 +258,7 @@ public class ToeneFindenGameManager : MonoBehaviour
     /// </summary>
     private void NeueAufgabe(float delay = 1.5f)
     {
-        // Random.Range on floats can return the max, so an index equal to Count is possible here.
-        int rndindex = Mathf.FloorToInt(UnityEngine.Random.Range(0f, instrumentObject.tonListe.Count));
+        int rndindex = Mathf.FloorToInt(UnityEngine.Random.Range(0, instrumentObject.tonListe.Count));
         hatteFehlversuch = false;
 
         if (Mathf.Abs(rndindex - m_LastRandomIndex) > 4 || currentAufgabe.caption.Equals(instrumentObject.tonListe[rndindex].caption))
