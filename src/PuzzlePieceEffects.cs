@@ -107,9 +107,9 @@ public class PuzzlePieceEffects : MonoBehaviour
         transform.localScale = m_Scale;
         // Keeps children on their anchors after the root is dropped.
         m_PuzzlePiece.MoveChildren();
-        // Particles and drop sound belong to the root only, so one drop of an assembly plays them
-        // once.
-        if (m_PuzzlePiece.attachedTo == null)
+        // Particles and drop sound belong to the root, or to the piece that has just joined, so one
+        // drop of an assembly plays them once.
+        if (m_PuzzlePiece.attachedTo == null || connection.type == PuzzlePiece.ConnectionType.Correct)
         {
             PlayAudio(AudioType.Drop);
             switch (connection.type)
