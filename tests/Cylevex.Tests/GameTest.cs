@@ -27,6 +27,20 @@ public abstract class GameTest : IDisposable
         Frames(3);
     }
 
+    /// <summary>
+    /// Starts a game scene as the menu would have: the persistent managers, the chosen room, game
+    /// and difficulty (and tutorial flag), then the scene.
+    /// </summary>
+    protected CylevexGameManager StartGame(string scene, CylevexGameManager.CylevexRaeume raum, CylevexGameManager.CylevexSpiele spiel, CylevexGameManager.CylevexSchwierigkeit schwierigkeit, bool tutorial = false)
+    {
+        MainMenuScene.BuildPersistent();
+        var manager = Singleton<CylevexGameManager>.instance;
+        manager.SetGame(raum, spiel, schwierigkeit);
+        manager.startTutorial = tutorial;
+        Load(scene);
+        return manager;
+    }
+
     protected static void Frames(int n, float dt = 1f / 60f) { Host.RunFrames(n, dt); }
 
     /// <summary>Real-time frames, for game code that awaits Task.Delay.</summary>
