@@ -46,6 +46,12 @@ public abstract class GameTest : IDisposable
     /// <summary>Real-time frames, for game code that awaits Task.Delay.</summary>
     protected static void Wait(float seconds) { Host.RunFor(seconds); }
 
+    /// <summary>Real-time frames until the condition holds (at most 3 s), for game code's awaited delays.</summary>
+    protected static void WaitUntil(Func<bool> condition)
+    {
+        for (int i = 0; i < 60 && !condition(); i++) Wait(0.05f);
+    }
+
     protected static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 
     /// <summary>The shown popup of that name, or null.</summary>

@@ -36,12 +36,6 @@ public class MenuTests : GameTest
         return db;
     }
 
-    /// <summary>Real-time frames until the condition holds (at most 3 s), for the menu's awaited delays.</summary>
-    static void WaitUntil(System.Func<bool> condition)
-    {
-        for (int i = 0; i < 60 && !condition(); i++) Wait(0.05f);
-    }
-
     static bool FadedIn() => !Go("Persistent/FadeToBlack/Overlay").activeSelf;
 
     /// <summary>The menu after MainMenuSwitcher's event, with the events cleared.</summary>

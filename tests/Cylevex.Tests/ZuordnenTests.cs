@@ -113,7 +113,7 @@ public class ZuordnenTests : GameTest
         Assert.Equal("Klangbeispiel", CardSprite);
         Assert.True(Playing("Noten"));
         // It starts after a second (real time: the pool awaits Task.Delay).
-        for (int i = 0; i < 30 && Sound("Blockflöte Klang") == null; i++) Wait(0.1f);
+        WaitUntil(() => Sound("Blockflöte Klang") != null);
         Assert.True(Sound("Blockflöte Klang").loop);
 
         DropRight();
