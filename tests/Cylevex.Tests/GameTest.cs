@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Doozy.Engine.UI;
 using UnityEngine;
 using UnityStandIn;
@@ -11,6 +12,12 @@ using UnityStandIn;
 /// </summary>
 public abstract class GameTest : IDisposable
 {
+    /// <summary>
+    /// The test thread blocks while frames run, so the game's awaited delays need free pool
+    /// threads to finish on time (two cores give only two).
+    /// </summary>
+    static GameTest() { ThreadPool.SetMinThreads(16, 16); }
+
     protected readonly string prefsPath = Path.Combine(Path.GetTempPath(), "cylevex-test-" + Guid.NewGuid().ToString("N") + ".txt");
 
     protected GameTest()
