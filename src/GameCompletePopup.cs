@@ -60,9 +60,9 @@ public class GameCompletePopup : MonoBehaviour
         m_Stern3.SetImage(m_SternLeer);
         highscore_shown = false;
         highscore_new_shown = false;
-        // With no new best, the highscore reveal is skipped and the stars start right after the
-        // count.
-        highscore_done = score <= oldHighscore;
+        // With no new best, or in the tutorial, the highscore reveal is skipped and the stars start
+        // right after the count.
+        highscore_done = Singleton<CylevexGameManager>.instance.startTutorial || score <= oldHighscore;
         // In the tutorial all three stars are always shown, whatever rating was passed in.
         targetStars = Singleton<CylevexGameManager>.instance.startTutorial ? 3 : stars;
         star1 = false;
