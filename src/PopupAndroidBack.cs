@@ -8,6 +8,7 @@ using UnityEngine.Events;
 public class PopupAndroidBack : MonoBehaviour
 {
     private UnityAction oldAndroidBack;
+    private UnityAction ownAndroidBack;
 
     /// <summary>
     /// On setting the popup active, saves the current Android back button action and
@@ -20,10 +21,20 @@ public class PopupAndroidBack : MonoBehaviour
         // The replacement hides the popup and then restores the saved action. Because each popup
         // saves whatever action was current, popups opened on top of each other give back the back
         // button in reverse order.
-        Singleton<CylevexGameManager>.instance.currentAndroidBackButton = () =>
+        ownAndroidBack = () =>
         {
             gameObject.GetComponent<UIPopup>().Hide(false);
             Singleton<CylevexGameManager>.instance.currentAndroidBackButton = oldAndroidBack;
         };
+        Singleton<CylevexGameManager>.instance.currentAndroidBackButton = ownAndroidBack;
+    }
+
+    /// <summary>
+    /// However the popup closes, restores the saved action, unless another has replaced this one.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (Singleton<CylevexGameManager>.instance.currentAndroidBackButton == ownAndroidBack)
+            Singleton<CylevexGameManager>.instance.currentAndroidBackButton = oldAndroidBack;
     }
 }

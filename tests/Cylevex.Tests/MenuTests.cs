@@ -184,6 +184,9 @@ public class MenuTests : GameTest
         Back();
         Assert.Null(Popup("ZuordnenDifficulty"));
         Assert.Empty(Host.GameEvents);
+        Click("Museum/Saiteninstrumente/TierZuordnen");
+        Click(In(Popup("ZuordnenDifficulty"), "Schliessen")); // closed by its own button: the menu's action is back too
+        Assert.Null(Popup("ZuordnenDifficulty"));
         Back();
         Assert.Equal(new[] { "MAIN_MENU" }, Host.GameEvents);
     }
