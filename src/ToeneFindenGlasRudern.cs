@@ -86,8 +86,7 @@ public class ToeneFindenGlasRudern : MonoBehaviour, IBeginDragHandler, IDragHand
     private ToeneFindenGameManager m_TonFindenManager;
 
     /// <summary>
-    /// Not reset between drags, so the first OnDrag of a drag measures from where the previous drag
-    /// ended, or from the origin on the very first drag.
+    /// Set on press, so the first OnDrag of a rub measures from where the rub begins.
     /// </summary>
     private Vector3 dragPos = Vector2.zero;
     /// <summary>
@@ -165,6 +164,7 @@ public class ToeneFindenGlasRudern : MonoBehaviour, IBeginDragHandler, IDragHand
     public void OnPointerDown(PointerEventData eventData)
     {
         shouldPlay = true;
+        dragPos = m_WorldCamera.ScreenToWorldPoint(Input.mousePosition);
     }
 
     /// <summary>
