@@ -36,10 +36,6 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
 
     internal async Task PlayOneShotAsync(AudioClip soundCue, float volumeScale = 1f, float delay = 0f, Transform position = null)
     {
-        if (delay > 0)
-        {
-            await Task.Delay(System.TimeSpan.FromSeconds(delay));
-        }
         AudioSource playSource = audioSourcePool.GetOneObject().GetComponent<AudioSource>();
         currentSounds.Add(playSource);
 
@@ -56,6 +52,11 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
         playSource.loop = false;
         playSource.clip = soundCue;
 
+        // Tracked from the request, so IsPlaying counts a delayed one-shot before it sounds.
+        if (delay > 0)
+        {
+            await Task.Delay(System.TimeSpan.FromSeconds(delay));
+        }
         playSource.Play();
 
         PlayOneShotFinishTask(playSource);
