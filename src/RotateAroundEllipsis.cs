@@ -64,8 +64,8 @@ public class RotateAroundEllipsis : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        if (angle > 360f)
-            angle -= 360f;
+        if (angle > 2f * Mathf.PI)
+            angle -= 2f * Mathf.PI;
         // The step scales with both m_TimeScale and the SetSpeed value. A speed of 0 freezes the
         // orbit in place.
         angle += Time.deltaTime * m_TimeScale * timescale;

@@ -196,8 +196,10 @@ public class CoreTests : GameTest
         Assert.Equal("Anleitung", Text(p, "SpielTyp"));
         Assert.Equal("", Text(p, "Highscore"));
         Assert.False(Child(p, "Glow").activeSelf);
-        Frames(150, 0.1f);
-        Assert.Equal(new[] { "SternVoll", "SternVoll", "SternVoll" }, new[] { Star(p, 1), Star(p, 2), Star(p, 3) });
+        Until(() => Star(p, 1) == "SternVoll");
+        Assert.Equal("SternLeer", Star(p, 2));
+        Until(() => Star(p, 3) == "SternVoll");
+        Assert.Equal(("", ""), (Text(p, "Highscore"), Text(p, "NeuerHighscore")));
     }
 
     // ---------------- music (job 24) ----------------

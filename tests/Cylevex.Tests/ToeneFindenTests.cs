@@ -94,9 +94,10 @@ public class ToeneFindenTests : GameTest
 
         Tap(wrong);
         Assert.True(Get<ParticleSystem>("Staub").isPlaying);
-        Until(() => Sounding("Papagei_Nein"));
-        Tap(wrong); // the parrot's "no" is still playing: not again
+        Frames(6);
+        Tap(wrong); // the parrot's "no" is asked for (it sounds after 0.25 s): not again
         Assert.Equal(1, Count(Papagei, "no"));
+        Until(() => Sounding("Papagei_Nein"));
         Frames(30);
         Assert.Equal(0f, pfeil.color.a);
 
@@ -357,14 +358,16 @@ public class ToeneFindenTests : GameTest
         Play(I.Glaeser, R.Akustik);
         var glas = Go("Glaeser_g"); // at (60, -150)
         Host.PointerDown(glas, P(60, -150));
-        Host.Drag(glas, P(70, -150));
+        Host.Drag(glas, P(62, -150));
         Assert.True(gm.GameStarted);
         Assert.True(Sounding("Glas_g_Schleife"));
         Assert.Equal("Glaeser_g_leuchtend", glas.GetComponent<Image>().sprite.name);
         var loop = UnityEngine.Object.FindObjectsOfType<AudioSource>().First(s => s.clip != null && s.clip.name == "Glas_g_Schleife");
         var orbit = Go("Funkenbahn").transform;
 
-        Frames(120); // held still
+        Frames(20); // held still: the rub is measured from the press, 2 units away
+        Assert.InRange(loop.volume, 0.2f, 0.5f);
+        Frames(100);
         Assert.True(loop.volume < 0.1f);
         var p = orbit.position;
         Frames(1);
@@ -443,6 +446,15 @@ public class ToeneFindenTests : GameTest
             Assert.NotEqual(p, orbit.position);
             float x = (orbit.position.x + 420) / 70, y = (orbit.position.y + 150) / 35;
             Assert.Equal(1f, x * x + y * y, 3);
+        }
+        // At 9 rad/s, 0.9 rad a frame for 45 s: past 360 rad the turn stays the same each frame.
+        float last = Mathf.Atan2((orbit.position.y + 150) / 35, (orbit.position.x + 420) / 70);
+        for (int k = 0; k < 450; k++)
+        {
+            Frames(1, 0.1f);
+            float now = Mathf.Atan2((orbit.position.y + 150) / 35, (orbit.position.x + 420) / 70);
+            Assert.Equal(0.9f, Mathf.Repeat(now - last, 2 * Mathf.PI), 2);
+            last = now;
         }
 
         Play(I.Xylophon, R.Schlaginstrumente);
