@@ -22,6 +22,12 @@ public static class GamePopups
         Register("PuzzleHilfe", Hilfe());
     }
 
+    /// <summary>The games' help button: a Button whose click gets and shows PuzzleHilfe.</summary>
+    public static void HelpButton(GameObject go)
+    {
+        go.Add<Button>().onClick.AddListener(() => UIPopupManager.ShowPopup(UIPopupManager.GetPopup("PuzzleHilfe")));
+    }
+
     static void Register(string name, GameObject root)
     {
         Host.RegisterPopup(name, Kit.Prefab(root));

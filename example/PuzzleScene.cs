@@ -64,6 +64,7 @@ public static class PuzzleScene
         }
         var exit = Img("Beenden", ui, 850, 450, 100, 100).gameObject.Add<Button>();
         var help = Img("Hilfe", ui, 720, 450, 100, 100).gameObject;
+        GamePopups.HelpButton(help);
 
         var winHandler = Kit.Obj("Gewinn", game).Add<WinHandler>(("m_ParticleParent", confetti.transform));
         var win = Kit.Obj("Spielstand", game).Add<PuzzleWinController>(("m_Winhandler", winHandler), ("m_Camera", camCtl),

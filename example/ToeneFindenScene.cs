@@ -131,6 +131,7 @@ public static class ToeneFindenScene
         var slider = zeit.Add<Slider>(("m_Value", 1f));
         var zeitFarbe = Img("ZeitFarbe", zeit.transform, 0, 0, 800, 30);
         Btn(Img("Beenden", ui, 880, 480, 100, 100), gm, "ButEndGame");
+        GamePopups.HelpButton(Img("Hilfe", ui, 880, 360, 100, 100).gameObject);
 
         var pp = Kit.Obj("PunkteAnzeige");
         var ppRect = pp.Add<RectTransform>();

@@ -44,10 +44,10 @@ public class CoreTests : GameTest
     [Fact]
     public void HelpPopupShowsEntryOfRoomAndDifficultyAndBackKeyRestoresPreviousAction()
     {
-        var gm = Manager(R.Blasinstrumente, G.Puzzle, S.Fortgeschritten);
+        var gm = StartGame("PUZZLE", R.Blasinstrumente, G.Puzzle, S.Fortgeschritten);
         int back = 0;
         gm.currentAndroidBackButton = () => back++;
-        UIPopup.GetPopup("PuzzleHilfe").Show();
+        Host.Click(GameObject.Find("Hilfe"));
         Frames(2);
         var help = Popup("PuzzleHilfe");
         Assert.Equal("Klarinette", Text(help, "Titel"));
