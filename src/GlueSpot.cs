@@ -52,9 +52,9 @@ public class GlueSpot : MonoBehaviour, IActivateable
 		m_Glue = Glue.Instance;
 		m_Glue.onPickup += OnGluePickup;
 		m_Glue.onDrop += OnGlueDrop;
-		// Adding the spot makes the glue usable and visible again. A spot enabled more than once
-		// is added again.
-		m_Glue.m_OpenSpots.Add(this);
+		// Adding an unfilled spot makes the glue usable and visible again; OnDisable takes it out.
+		if (m_CurrentFill < 1)
+			m_Glue.m_OpenSpots.Add(this);
 	}
 
 	private void OnDisable()
@@ -63,6 +63,7 @@ public class GlueSpot : MonoBehaviour, IActivateable
 		{
 			m_Glue.onPickup -= OnGluePickup;
 			m_Glue.onDrop -= OnGlueDrop;
+			m_Glue.m_OpenSpots.Remove(this);
 		}
 	}
 

@@ -116,6 +116,9 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                     break;
                 }
             }
+            // With no piece beneath, the drag starts on this piece, as OnDrag and OnEndDrag do.
+            if (m_DelegatePiece == null)
+                OnBeginDragInternal(eventData);
         }
         else
         {

@@ -50,6 +50,7 @@ public class ScrewPopupInteraction : MonoBehaviour, IPointerUpHandler, IPointerD
     public void OnPointerUp(PointerEventData eventData)
     {
         m_isClicked = false;
+        LANLANEX_GlobalReferencer.audioPool.StopLoop(m_ScrewingClip, 0, 0.000f);
         if(m_ScrewMiniGameDone)
         {
             // Completion takes effect only on pointer release, then the screw piece runs its

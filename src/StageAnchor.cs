@@ -184,9 +184,9 @@ public class StageAnchor : MonoBehaviour, IActivateable
     private void SpawnOtherImage()
     {
         // Created once and reused; the base image is disabled in favour of the overlay.
+        image.enabled = false;
         if(otherImage == null)
         {
-            image.enabled = false;
             GameObject go = new GameObject();
             go.transform.parent = image.transform;
             go.transform.localPosition = Vector3.zero;

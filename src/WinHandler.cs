@@ -25,7 +25,7 @@ public class WinHandler : MonoBehaviour
             }
             Singleton<CylevexGameManager>.instance.ChangeMusicState(5);
             LANLANEX_GlobalReferencer.audioPool.PlayOneShotAsync(clip, 0.7f, 0.500f, null);
-            StartCoroutine(WaitForMusicEnd(clip.length, score));
+            m_EndingCoroutine = StartCoroutine(WaitForMusicEnd(clip.length, score));
         }
     }
 

@@ -172,6 +172,7 @@ public class PuzzleTests : GameTest
         Assert.Equal("Wirbel 0", Host.GetField<Image>(Popup("ScrewingMinigame").GetComponentInChildren<ScrewPopupInteraction>(), "m_ScrewImageReference").sprite.name);
         Turn(-3);
         Assert.Equal("Wirbel 3", Host.GetField<Image>(Popup("ScrewingMinigame").GetComponentInChildren<ScrewPopupInteraction>(), "m_ScrewImageReference").sprite.name);
+        Assert.False(Sound("Schrauben"));
         Turn(-8);
         Assert.Equal((15, "0"), (win.score, Count(1)));
         Frames(70);
@@ -187,6 +188,9 @@ public class PuzzleTests : GameTest
         var spot = Part<GlueSpot>("Kopfstueck", "Klebestelle");
         var image = spot.GetComponent<Image>();
         var lack = Part<ScratchMe.ScratchImage>("Kopfstueck", "Lack");
+        // Hidden and shown again, the spot is still one open spot, so filling it lets the glue go.
+        spot.Activate();
+        spot.Activate();
         Assert.Equal(0.2f, image.color.a, 3);
         var p = spot.transform.position;
         Move(glue.gameObject, glue.transform.position, p - new Vector3(0.5f, 0), release: false);
@@ -320,12 +324,13 @@ public class PuzzleTests : GameTest
 
         Put("Taste", "Fluegelkorpus", "Tastenanker");
         Assert.True(win.gameCompleted);
+        Find<WinHandler>().OnGameEnd(Kit.Clip("Sieg", 1), win.score);
         Assert.Null(Popup("CylevexGameFinished"));
         Assert.Equal("Sieg", LANLANEX_GlobalReferencer.musicManager.GetCurrentState().name);
         Wait(0.6f);
         Assert.True(Sound("Sieg"));
         Frames(5, 0.1f);
-        Assert.NotNull(Popup("CylevexGameFinished"));
+        Assert.Single(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "CylevexGameFinished");
         Assert.Equal(20, CylevexGameManager.CylevexScores.GetHighscore(R.Akustik, CylevexGameManager.CylevexSpiele.Puzzle, S.Einfach));
         Assert.Equal("Akustik", LANLANEX_GlobalReferencer.musicManager.GetCurrentState().name);
     }
