@@ -80,10 +80,12 @@ public class LANLANEX_FadeToBlack : Singleton<LANLANEX_FadeToBlack>
 
     public void ToBlack(bool blocksRaycasts = true, UnityAction callback = null, bool instant = false)
     {
-        // Already black: the callback runs at once, no fade starts, and any stored callback is
-        // left as it is.
+        // Already black: the callback runs at once, no fade starts, a pending fade to visible is
+        // cancelled, and any stored callback is left as it is.
         if(m_FadeToBlackLerper >= 1)
         {
+            fadeToVisible = false;
+            fading = false;
             if (callback != null)
                 callback.Invoke();
             return;

@@ -172,8 +172,8 @@ public class LANLANEX_MusicManager : MonoBehaviour {
     /// <param name="blendTime">The amount of seconds the pause will take</param>
     public void Pause(float blendTime = 0f) {
         // A second Pause would overwrite the saved theme, state and time with the empty theme's
-        // values.
-        if (isPaused) {
+        // values. With no theme played yet there is nothing to pause.
+        if (isPaused || GetCurrentTheme() == null) {
             return;
         }
 
@@ -481,7 +481,7 @@ public class LANLANEX_MusicManager : MonoBehaviour {
             ToLog(item.source.time.ToString());
         }
         ToLog("To Deactivate" + toDeactivate.Count);
-        ToLog("Waiting Theme" + themeWaitingForDeactivation.name);
+        ToLog("Waiting Theme" + themeWaitingForDeactivation?.name);
     }
 
     public void VFadeOn(bool value) {

@@ -54,11 +54,11 @@ public class LANLANEX_MusicTheme : ScriptableObject {
         }
 
         /// <summary>
-        /// The fade starts from the source's current volume, so a fade that is interrupted
+        /// The fade starts from the layer's current internal volume, so a fade that is interrupted
         /// continues from where it is instead of jumping.
         /// </summary>
         public void SetLerpTarget(float end, float time) {
-            startval = source.volume;
+            startval = internalVolume;
             endval = end;
             blendTime = time;
             lerpFloat = 0f;

@@ -79,7 +79,7 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
     {
         if (delayCue.Contains(clip))
         {
-            delayCue.Remove(clip);
+            delayCue.RemoveAll(c => c == clip);
         }
 
         StopLoopingSound(clip, delay, fadeTime);
@@ -138,6 +138,7 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
 
         if (fadeDuration > 0)
         {
+            soundCue.source.volume = 0f;
             await FadeIn(soundCue, fadeDuration, targetVolume: volume);
         }
         else
@@ -178,6 +179,7 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
             return;
         }
 
+        float volumeBeforeFade = soundCue.source.volume;
         if (fadeDuration > 0)
         {
             await FadeOut(soundCue, fadeDuration);
@@ -188,9 +190,10 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
         }
 
         // Checked again because a play request may arrive while the fade-out runs. The source then
-        // stays pooled out and in the dictionary.
+        // stays pooled out and in the dictionary, and plays on at its volume from before the fade.
         if (!soundCue.isStopping)
         {
+            soundCue.source.volume = volumeBeforeFade;
             return;
         }
 

@@ -293,6 +293,7 @@ public class CoreTests : GameTest
         var mm = Music();
         var theme = mm.themes[0];
         mm.ChangeState(2);
+        mm.Pause(0);
         mm.Play(1f);
         Assert.Null(mm.GetCurrentTheme());
 
@@ -304,7 +305,11 @@ public class CoreTests : GameTest
         Assert.Equal("Aussen", mm.GetCurrentState().name);
         Assert.Equal(1f, Vol(theme, 0));
 
+        // At master volume 0.5, a fade from 1 to 0 sounds 0.4 after a fifth of it.
+        theme.layers[0].UpdateVolume(0.5f);
         Singleton<CylevexGameManager>.instance.ChangeMusicState(CylevexGameManager.GetRoomIngameMusicStateID(R.Akustik));
+        Frames(1, 0.1f);
+        Assert.Equal(0.4f, Vol(theme, 0), 3);
         Frames(10, 0.1f);
         Assert.Equal(1f, Vol(theme, 4));
         Assert.Equal(0, CylevexGameManager.GetRoomIngameMusicStateID(R.Aussenansicht));
@@ -398,6 +403,16 @@ public class CoreTests : GameTest
 
         pool.StopLoop(loop);
         Assert.False(source.isPlaying);
+
+        // A play request during the stop's fade-out keeps the loop at its volume.
+        pool.PlayLoop(loop, 0, 0, 0.5f);
+        source = Assert.Single(Sources(loop));
+        pool.StopLoop(loop, 0, 0.2f);
+        pool.PlayLoop(loop, 0, 0, 0.5f);
+        Wait(0.4f);
+        Assert.True(source.isPlaying);
+        Assert.Equal(0.5f, source.volume);
+        pool.StopLoop(loop);
         var late = Kit.Clip("Spaet", 0.5f);
         pool.PlayLoop(late, 0.2f);
         pool.StopLoop(late);
