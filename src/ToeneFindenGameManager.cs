@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using TMPro;
 using Doozy.Engine.UI;
@@ -253,15 +254,16 @@ public class ToeneFindenGameManager : MonoBehaviour
 
     /// <summary>
     /// Picks a random note within 4 list positions of the previous one and never the same caption.
-    /// Example: previous index 6 accepts 2..10 except itself. Retries by recursion, so a list where
-    /// no index qualifies never ends.
+    /// Example: previous index 6 accepts 2..10 except itself. Retries by recursion; where no other
+    /// caption lies within reach, the same note is set again.
     /// </summary>
     private void NeueAufgabe(float delay = 1.5f)
     {
         int rndindex = Mathf.FloorToInt(UnityEngine.Random.Range(0, instrumentObject.tonListe.Count));
         hatteFehlversuch = false;
+        bool andererTonInReichweite = instrumentObject.tonListe.Where((ton, i) => Mathf.Abs(i - m_LastRandomIndex) <= 4).Any(ton => !ton.caption.Equals(currentAufgabe.caption));
 
-        if (Mathf.Abs(rndindex - m_LastRandomIndex) > 4 || currentAufgabe.caption.Equals(instrumentObject.tonListe[rndindex].caption))
+        if (Mathf.Abs(rndindex - m_LastRandomIndex) > 4 || andererTonInReichweite && currentAufgabe.caption.Equals(instrumentObject.tonListe[rndindex].caption))
         {
             // too far from the previous note or the same note again, so pick a new one
             NeueAufgabe(delay);
@@ -354,9 +356,9 @@ public class ToeneFindenGameManager : MonoBehaviour
         
         m_SprechblaseTongrafik.SetBool("visible", instrumentObject.zeigeSprechblase);
 
-		// Waits the clip length minus the 0.2 s already waited above; needs audioClip non-null
-		// here, unlike the null check before playback.
-		await Task.Delay(TimeSpan.FromSeconds(currentAufgabe.audioClip.length - 0.2f));
+		// Waits the clip length minus the 0.2 s already waited above; a note without a clip ends
+		// here.
+		await Task.Delay(TimeSpan.FromSeconds(currentAufgabe.audioClip != null ? currentAufgabe.audioClip.length - 0.2f : 0f));
         if (!GameRunning) return;
         
         if (m_PapageiAnimator != null) 

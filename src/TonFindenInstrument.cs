@@ -155,6 +155,7 @@ public class TonFindenInstrument : MonoBehaviour
                 // An error of 0 means the right note. Any other value is scaled by
                 // m_FehlerMultiplier and passed to the hint display.
                 int error = m_GameManager.SpieleTon(ton, spieleTonAb, ersterTon);
+                ersterTon = false;
                 bool playedok = error == 0;
                 if (m_PlayingParticleSystem != null)
                 {

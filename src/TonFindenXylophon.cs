@@ -78,7 +78,7 @@ public class TonFindenXylophon : MonoBehaviour, IBeginDragHandler, IEventSystemH
         // Shifts the mallet so its grab point, not its pivot, sits under the pointer. z is zeroed
         // to keep it on the canvas plane.
         Vector3 localPosition = dragRectTransform.localPosition;
-        localPosition -= m_GrabPoint.position - dragRectTransform.position;
+        localPosition -= dragRectTransformParent.InverseTransformPoint(m_GrabPoint.position) - localPosition;
         localPosition.z = 0;
         dragRectTransform.localPosition = localPosition;
 

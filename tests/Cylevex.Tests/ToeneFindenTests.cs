@@ -147,6 +147,12 @@ public class ToeneFindenTests : GameTest
             Sing();
         }
         Assert.Equal("20", Score);
+
+        // With one note in the list, that note is set again.
+        Play(I.Blockfloete, R.Blasinstrumente);
+        Host.GetField<TonFindenInstrument>(gm, "instrumentObject").tonListe.RemoveAll(t => t.caption != "c'");
+        Tap("Blockfloete_c'");
+        Assert.Equal("c'", Target);
     }
 
     [Fact]
@@ -190,9 +196,13 @@ public class ToeneFindenTests : GameTest
         Until(() => Go("SpielstartBlende") == null);
         Assert.Null(Go("SpielstartBlende"));
         Assert.Equal(1, Count(Papagei, "singnow"));
+        // A note without a clip: the song still ends.
+        gm.currentAufgabe.audioClip = null;
         Tap("Papagei");
         Sing();
         Assert.Equal(2, Count(Papagei, "singnow"));
+        Until(() => !gm.IsPlayingTon);
+        Assert.False(gm.IsPlayingTon);
     }
 
     [Fact]
