@@ -35,29 +35,29 @@ public class CylevexSpielStarter : MonoBehaviour
     /// instruments: Einfach gets the first, any other difficulty gets the second. Combinations
     /// without an instrument fall through to the difficulty word.
     /// </summary>
-    public static string GetSpielCaptionText(CylevexGameManager.CylevexSchwierigkeit m_Schwierigkeit, CylevexGameManager.CylevexSpiele m_Spiel, CylevexGameManager.CylevexRaeume m_Raum)
+    public static string GetSpielCaptionText(CylevexGameManager.CylevexSchwierigkeit schwierigkeit, CylevexGameManager.CylevexSpiele spiel, CylevexGameManager.CylevexRaeume raum)
     {
-        if (m_Spiel == CylevexGameManager.CylevexSpiele.Tonhoehen)
+        if (spiel == CylevexGameManager.CylevexSpiele.Tonhoehen)
         {
-            switch (m_Raum)
+            switch (raum)
             {
                 case CylevexGameManager.CylevexRaeume.Saiteninstrumente:
-                    return (m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? "Harfe" : "Ukulele");
+                    return (schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? "Harfe" : "Ukulele");
                 case CylevexGameManager.CylevexRaeume.Blasinstrumente:
-                    return (m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? "Blockflöte" : "Posaune");
+                    return (schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? "Blockflöte" : "Posaune");
                 case CylevexGameManager.CylevexRaeume.Schlaginstrumente:
-                    return (m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? "Xylophon" : "Schlagzeug");
+                    return (schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? "Xylophon" : "Schlagzeug");
                 case CylevexGameManager.CylevexRaeume.Akustik:
-                    return (m_Schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? "Stimmgabeln" : "Wassergläser");
+                    return (schwierigkeit == CylevexGameManager.CylevexSchwierigkeit.Einfach ? "Stimmgabeln" : "Wassergläser");
             }
         }
         else
-        if (m_Spiel == CylevexGameManager.CylevexSpiele.Puzzle)
+        if (spiel == CylevexGameManager.CylevexSpiele.Puzzle)
         {
-            switch (m_Raum)
+            switch (raum)
             {
                 case CylevexGameManager.CylevexRaeume.Saiteninstrumente:
-                    switch (m_Schwierigkeit)
+                    switch (schwierigkeit)
                     {
                         case CylevexGameManager.CylevexSchwierigkeit.Einfach:
                             return "Flügel";
@@ -68,7 +68,7 @@ public class CylevexSpielStarter : MonoBehaviour
                     }
                     break;
                 case CylevexGameManager.CylevexRaeume.Blasinstrumente:
-                    switch (m_Schwierigkeit)
+                    switch (schwierigkeit)
                     {
                         case CylevexGameManager.CylevexSchwierigkeit.Einfach:
                             return "Blockflöte";
@@ -79,7 +79,7 @@ public class CylevexSpielStarter : MonoBehaviour
                     }
                     break;
                 case CylevexGameManager.CylevexRaeume.Schlaginstrumente:
-                    switch (m_Schwierigkeit)
+                    switch (schwierigkeit)
                     {
                         case CylevexGameManager.CylevexSchwierigkeit.Einfach:
                             return "Kalimba";
@@ -90,7 +90,7 @@ public class CylevexSpielStarter : MonoBehaviour
                     }
                     break;
                 case CylevexGameManager.CylevexRaeume.Akustik:
-                    switch (m_Schwierigkeit)
+                    switch (schwierigkeit)
                     {
                         case CylevexGameManager.CylevexSchwierigkeit.Einfach:
                             return "Ohrmodell";
@@ -105,7 +105,7 @@ public class CylevexSpielStarter : MonoBehaviour
         }
 
         // Fallback: every difficulty except Fortgeschritten and Einfach shows "Endlos".
-        switch (m_Schwierigkeit)
+        switch (schwierigkeit)
         {
             case CylevexGameManager.CylevexSchwierigkeit.Fortgeschritten:
                 return "Fortgeschritten";

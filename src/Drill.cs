@@ -127,10 +127,10 @@ public class Drill : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHan
                 // Raycasts are turned off so the pointer can reach the targets under the drill
                 // while it is carried.
                 canvasGroup.blocksRaycasts = false;
-                Vector3 currentPostion = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                Vector3 currentPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
                 // Keeps the grab point under the cursor rather than snapping the pivot to it.
-                clickOffset = currentPostion - rectTransform.position;
+                clickOffset = currentPosition - rectTransform.position;
                 foreach (Drillhole drillhole in Drillhole.drillholes)
                 {
                     if (drillhole)

@@ -50,17 +50,17 @@ public class HauptmenuSpielanzeige : MonoBehaviour
     public static int GetTierFinishedState(CylevexGameManager.CylevexSpiele spiel, CylevexGameManager.CylevexRaeume raum)
     {
         int sterneEinfach = CylevexGameManager.CylevexScores.GetAnzSterne(raum, spiel, CylevexGameManager.CylevexSchwierigkeit.Einfach);
-        int sterneForgeschritten = CylevexGameManager.CylevexScores.GetAnzSterne(raum, spiel, CylevexGameManager.CylevexSchwierigkeit.Fortgeschritten);
+        int sterneFortgeschritten = CylevexGameManager.CylevexScores.GetAnzSterne(raum, spiel, CylevexGameManager.CylevexSchwierigkeit.Fortgeschritten);
         // Endlos is read for every game but used only for Puzzle.
         int sterneEndlos = CylevexGameManager.CylevexScores.GetAnzSterne(raum, spiel, CylevexGameManager.CylevexSchwierigkeit.Endlos);
 
         if (spiel == CylevexGameManager.CylevexSpiele.Puzzle)
         {
-            if (sterneEinfach > 2 && sterneForgeschritten > 2 && sterneEndlos > 2)
+            if (sterneEinfach > 2 && sterneFortgeschritten > 2 && sterneEndlos > 2)
             {
                 return 3;
             }
-            else if (sterneEinfach > 0 && sterneForgeschritten > 0 && sterneEndlos > 0)
+            else if (sterneEinfach > 0 && sterneFortgeschritten > 0 && sterneEndlos > 0)
             {
                 return 2;
             }
@@ -71,11 +71,11 @@ public class HauptmenuSpielanzeige : MonoBehaviour
         }
         else
         {
-            if (sterneEinfach > 2 && sterneForgeschritten > 2)
+            if (sterneEinfach > 2 && sterneFortgeschritten > 2)
             {
                 return 3;
             }
-            else if (sterneEinfach > 0 && sterneForgeschritten > 0)
+            else if (sterneEinfach > 0 && sterneFortgeschritten > 0)
             {
                 return 2;
             }

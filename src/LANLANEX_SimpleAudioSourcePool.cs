@@ -13,11 +13,11 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
     private List<AudioSource> currentSounds = new List<AudioSource>();
     private List<AudioClip> delayCue = new List<AudioClip>();
 
-    internal void StopOneShot(AudioClip m_AudioClip)
+    internal void StopOneShot(AudioClip clip)
     {
         foreach (AudioSource currentSound in currentSounds)
         {
-            if (currentSound.clip == m_AudioClip)
+            if (currentSound.clip == clip)
             {
                 currentSound.Stop();
             }
@@ -34,7 +34,7 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
         PlayOneShotAsync(ac, volume, delay, position);
     }
 
-    internal async Task PlayOneShotAsync(AudioClip soundCue, float volumeScale = 1f, float delay = 0f, Transform position = null)
+    internal async Task PlayOneShotAsync(AudioClip clip, float volumeScale = 1f, float delay = 0f, Transform position = null)
     {
         AudioSource playSource = audioSourcePool.GetOneObject().GetComponent<AudioSource>();
         currentSounds.Add(playSource);
@@ -50,7 +50,7 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
         // Pooled sources may still have pitch or loop set from an earlier use, so both are reset.
         playSource.pitch = 1f;
         playSource.loop = false;
-        playSource.clip = soundCue;
+        playSource.clip = clip;
 
         // Tracked from the request, so IsPlaying counts a delayed one-shot before it sounds.
         if (delay > 0)
@@ -205,11 +205,11 @@ public class LANLANEX_SimpleAudioSourcePool : MonoBehaviour
     /// <summary>
     /// Compares only the clip on tracked sources, not whether the source is audible.
     /// </summary>
-    internal bool IsPlaying(AudioClip m_PapageiNein)
+    internal bool IsPlaying(AudioClip clip)
     {
         foreach (AudioSource currentSound in currentSounds)
         {
-            if (currentSound.clip == m_PapageiNein)
+            if (currentSound.clip == clip)
             {
                 return true;
             }

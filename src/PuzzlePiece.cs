@@ -177,10 +177,10 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                     anch.ResetHits();
                 }
 
-                Vector3 localPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                Vector3 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
                 // Kept so the grab point stays under the cursor instead of the piece jumping to
                 // centre on it.
-                clickOffset = localPos - rectTransform.position;
+                clickOffset = worldPos - rectTransform.position;
                 GenericSingletonClass<ReferenceHolder>.Instance.m_InstrumentenNameText.text = m_PuzzlePieceName.Equals("") ? "UNDEFINED" : m_PuzzlePieceName;
                 // The name label shows only for a lone piece, never for one that is part of an
                 // assembly.
@@ -236,8 +236,8 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         {
             if (!attachedTo)
             {
-                Vector3 localPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                localPos.z = 0;
+                Vector3 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                worldPos.z = 0;
 
                 // Screws are placed by their pivot, so they snap to the cursor with no grab
                 // offset.
@@ -246,7 +246,7 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                     clickOffset = Vector3.zero;
                 }                
 
-                rectTransform.position = localPos - clickOffset;
+                rectTransform.position = worldPos - clickOffset;
                 
                 Vector3 f; f.x = Input.mousePosition.x; f.y = Input.mousePosition.y; f.z = 10;
                 GenericSingletonClass<ReferenceHolder>.Instance.m_InstrumentennameParent.transform.position = Camera.main.ScreenToWorldPoint(f);
@@ -286,7 +286,7 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     {
         if (movementBlocked && onlyMoveablePuzzlepiece != gameObject)
             return;
-        Vector2 localPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        Vector2 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
         Connection dropInfo = new Connection();
         dropInfo.type = ConnectionType.None;
@@ -320,7 +320,7 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                     canvasGroup.blocksRaycasts = true;
                     StopDetectAnchors();
                     dropInfo.type = ConnectionType.None;
-                    dropInfo.position = localPos;
+                    dropInfo.position = worldPos;
                     onDrop?.Invoke(dropInfo);
                     GetParent().DropChildren();
                     GetParent().MoveChildren();
@@ -329,7 +329,7 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                     return;
                 }
                 dropInfo.type = ConnectionType.None;
-                dropInfo.position = localPos;
+                dropInfo.position = worldPos;
             }
 
             // 0 = no pivot or nothing hit, 1 = wrong anchor hit, 2 = correct join already handled
@@ -348,7 +348,7 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                 if (!isHit && result == 1)
                 {
                     dropInfo.type = ConnectionType.Incorrect;
-                    dropInfo.position = localPos;
+                    dropInfo.position = worldPos;
                     GenericSingletonClass<ReferenceHolder>.Instance.puzzleWinController.ScoreIncorrect();
                     if (sounds)
                         LANLANEX_GlobalReferencer.audioPool.PlayOneShot(sounds.clips[losesound]);
@@ -365,7 +365,7 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                     StopDetectAnchors();
 
                     dropInfo.type = ConnectionType.None;
-                    dropInfo.position = localPos;
+                    dropInfo.position = worldPos;
 
                     onDrop?.Invoke(dropInfo);
                     GetParent().DropChildren();

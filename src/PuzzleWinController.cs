@@ -147,10 +147,10 @@ public class PuzzleWinController : MonoBehaviour
             PuzzlePiece.puzzlePieces.Clear();
             puzzlePieces.Clear();
             initializer.LoadSet(secondSet);
-            GameObject FoundPiano = GameObject.FindGameObjectWithTag("Piano");
+            GameObject foundPiano = GameObject.FindGameObjectWithTag("Piano");
             // Cleared so that finishing the second set leads to the win instead of another stage.
             secondSet = null;
-            StartCoroutine(TriggerFinale(FoundPiano));
+            StartCoroutine(TriggerFinale(foundPiano));
         }, false);
     }
 

@@ -44,8 +44,8 @@ public class TonFindenHilfePfeil : MonoBehaviour
 
         // Larger errors bob faster: error 1 gives a 1.5 s cycle, error 4 gives 0.75 s. An error of
         // 0 gives an infinite period.
-        float visisbleTime = 0.5f + 1.0f / Mathf.Abs(fehlerRichtung);
-        float delta = (timeSinceHinweis % visisbleTime) / visisbleTime;
+        float visibleTime = 0.5f + 1.0f / Mathf.Abs(fehlerRichtung);
+        float delta = (timeSinceHinweis % visibleTime) / visibleTime;
 
         m_PfeilHinweis.transform.localPosition = pfeilStartPosition + ((fehlerRichtung > 0 ? -1 : 1) * 40.0f) * m_PfeilSpeedCurve.Evaluate(delta) * Vector3.left;
     }

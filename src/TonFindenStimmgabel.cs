@@ -241,9 +241,9 @@ public class TonFindenStimmgabel : MonoBehaviour, IBeginDragHandler, IDragHandle
         m_Instrument.ActivateMotes(false);
 
         // Zurücklegen-Pfeil über der Stimmgabel ausrichten
-        Vector3 position2 = m_ZuruecklegenPfeil.position;
-        position2.x = this.transform.position.x;
-        m_ZuruecklegenPfeil.position = position2;
+        Vector3 pfeilPosition = m_ZuruecklegenPfeil.position;
+        pfeilPosition.x = this.transform.position.x;
+        m_ZuruecklegenPfeil.position = pfeilPosition;
         m_ArrowShow.zeigeHinweis = false;
     }
 

@@ -282,12 +282,12 @@ public class ZuordnenGameManager : MonoBehaviour
                 aufgabenStack.Add(zu);
             }
 
-            foreach (var sprite in instrumentengruppe.instrumentDefinition.m_Klangbeispiele.clips)
+            foreach (var clip in instrumentengruppe.instrumentDefinition.m_Klangbeispiele.clips)
             {
                 var zu = new KartenZuordnung();
                 zu.target = instrumentengruppe;
                 zu.sprite = Singleton<CylevexGameManager>.instance.currentRaum == CylevexGameManager.CylevexRaeume.Akustik ? m_KlangbeispielSpriteAkustik : m_KlangbeispielSprite;
-                zu.audio = sprite;
+                zu.audio = clip;
                 zu.title = "";
                 aufgabenStack.Add(zu);
             }
