@@ -82,8 +82,7 @@ public class MainMenuManager : MonoBehaviour
                     {
                         foreach (var point in collider.points)
                         {
-                            var vect = (Vector3)point;
-                            m_CameraZoomer.AddVisiblePoint(collider.transform.TransformPoint(vect));
+                            m_CameraZoomer.AddVisiblePoint(collider.transform.TransformPoint(point));
                         }
                     }
                     m_CameraZoomer.UpdateCameraScale(true);

@@ -27,8 +27,8 @@ public class PuzzleGameCameraController : MonoBehaviour
         foreach (Transform piece in parentOverride == null ? m_PiecesParent : parentOverride)
         {
             if (piece == m_BackgroundIgnore) continue;
-            Image[] getChildImages = piece.GetComponentsInChildren<Image>();
-            foreach (Image img in getChildImages)
+            Image[] childImages = piece.GetComponentsInChildren<Image>();
+            foreach (Image img in childImages)
             {
                 m_ImagesList.Add(img);
             }
@@ -61,10 +61,10 @@ public class PuzzleGameCameraController : MonoBehaviour
             // which fit shaped pieces more tightly.
             if (collider == null)
             {
-                Vector3[] pTs = new Vector3[4];
-                image.rectTransform.GetWorldCorners(pTs);
+                Vector3[] corners = new Vector3[4];
+                image.rectTransform.GetWorldCorners(corners);
 
-                foreach (Vector3 point in pTs)
+                foreach (Vector3 point in corners)
                 {
                     m_Camera.AddVisiblePoint(point);
                 }

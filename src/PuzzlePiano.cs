@@ -28,12 +28,12 @@ public class PuzzlePiano : MonoBehaviour
         foreach (var v in m_Deactivate)
         {
             if (v != null)
-                v.gameObject.SetActive(false);
+                v.SetActive(false);
         }
         foreach (var v in m_Activate)
         {
             if (v != null)
-                v.gameObject.SetActive(true);
+                v.SetActive(true);
         }
     }
 }

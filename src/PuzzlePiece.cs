@@ -527,7 +527,7 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
 
                     // Attaching adds this piece to the parent's child list; nothing here checks
                     // for a duplicate entry.
-                    attachedTo = (anch.lastHitAnchor.GetComponentInParent<PuzzlePiece>());
+                    attachedTo = anch.lastHitAnchor.GetComponentInParent<PuzzlePiece>();
                     attachedTo.attachedPieces.Add(this);
 
                     GenericSingletonClass<ReferenceHolder>.Instance.popupShouldShowScrew = !anch.isScrewWirbel;
@@ -553,7 +553,7 @@ public class PuzzlePiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                     anch.expectedAnchor.SetDone();
                     anch.expectedAnchor.ResetHits();
 
-                    attachedTo = (anch.expectedAnchor.GetComponentInParent<PuzzlePiece>());
+                    attachedTo = anch.expectedAnchor.GetComponentInParent<PuzzlePiece>();
                     attachedTo.attachedPieces.Add(this);
 
                     // If the anchor is not yet done the angle still has to be matched by hand, so

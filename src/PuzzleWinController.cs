@@ -157,7 +157,7 @@ public class PuzzleWinController : MonoBehaviour
     IEnumerator TriggerFinale(GameObject p)
     {
         yield return new WaitForSeconds(0.5f);
-        m_Camera.UpdatePieceList(p == null ? null : p.gameObject.transform);
+        m_Camera.UpdatePieceList(p == null ? null : p.transform);
         m_Camera.UpdateInstant();
         Singleton<LANLANEX_FadeToBlack>.instance.ToVisible(true, () =>
         {

@@ -133,7 +133,7 @@ public class Saw : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandl
     {
         SawTarget sawtarget = collision.GetComponent<SawTarget>();
 
-        if ((bool)sawtarget)
+        if (sawtarget)
         {
             m_IsOnSawTarget = true;
             lastHitSawTarget = sawtarget;
@@ -144,7 +144,7 @@ public class Saw : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandl
     {
         SawTarget sawtarget = collision.GetComponent<SawTarget>();
 
-        if ((bool)sawtarget)
+        if (sawtarget)
         {
             m_IsOnSawTarget = false;
             lastHitSawTarget = null;

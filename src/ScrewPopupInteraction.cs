@@ -76,7 +76,7 @@ public class ScrewPopupInteraction : MonoBehaviour, IPointerUpHandler, IPointerD
         m_ScrewMiniGameStartVector = (mousePos - anchoredPosition);
 
 
-        var temp = m_CurrentImageIndex;
+        var previousImageIndex = m_CurrentImageIndex;
         // Example: with 8 sprites each sprite covers 90 degrees; -450 gives index 5.
         m_CurrentImageIndex = (int)Mathf.Abs(m_ScrewMiniGameAngle) / (720 / displayImages.Count);
         m_CurrentImageIndex = Mathf.Clamp(m_CurrentImageIndex, 0, displayImages.Count - 1);
@@ -94,7 +94,7 @@ public class ScrewPopupInteraction : MonoBehaviour, IPointerUpHandler, IPointerD
 
 
 
-        if (temp != m_CurrentImageIndex)
+        if (previousImageIndex != m_CurrentImageIndex)
         {
             m_ScrewImageReference.sprite = displayImages[m_CurrentImageIndex];
         }

@@ -267,14 +267,14 @@ public class StageAnchor : MonoBehaviour, IActivateable
             StageAnchor sa = (isScrew || expectsCategory) ? lastHitAnchor : expectedAnchor;
             // Angle that turns this anchor to face the target; this anchor's up axis is flipped so
             // the two point at each other.
-            return Vector2.SignedAngle(new Vector2(-transform.up.x, -transform.up.y), new Vector2(sa.gameObject.transform.up.x, sa.gameObject.transform.up.y)); ;
+            return Vector2.SignedAngle(new Vector2(-transform.up.x, -transform.up.y), new Vector2(sa.gameObject.transform.up.x, sa.gameObject.transform.up.y));
         }
         else if (hitAnchors.Count > 0)
         {
             // Prefers the expected anchor, otherwise the first one hit.
             StageAnchor sa = (hitAnchors.Contains(expectedAnchor)) ? expectedAnchor : hitAnchors[0];
 
-            return Vector2.SignedAngle(new Vector2(-transform.up.x, -transform.up.y), new Vector2(sa.gameObject.transform.up.x, sa.gameObject.transform.up.y)); ;
+            return Vector2.SignedAngle(new Vector2(-transform.up.x, -transform.up.y), new Vector2(sa.gameObject.transform.up.x, sa.gameObject.transform.up.y));
         }
         return 0.0f;
     }

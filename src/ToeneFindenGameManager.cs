@@ -259,7 +259,7 @@ public class ToeneFindenGameManager : MonoBehaviour
     /// </summary>
     private void NeueAufgabe(float delay = 1.5f)
     {
-        int rndindex = Mathf.FloorToInt(UnityEngine.Random.Range(0, instrumentObject.tonListe.Count));
+        int rndindex = UnityEngine.Random.Range(0, instrumentObject.tonListe.Count);
         hatteFehlversuch = false;
         bool andererTonInReichweite = instrumentObject.tonListe.Where((ton, i) => Mathf.Abs(i - m_LastRandomIndex) <= 4).Any(ton => !ton.caption.Equals(currentAufgabe.caption));
 
@@ -276,8 +276,6 @@ public class ToeneFindenGameManager : MonoBehaviour
 
         // the rest will be handled in papageiAnimation
         PapageiAnimation(delay);
-
-        return;
     }
 
     /// <summary>
@@ -491,7 +489,7 @@ public class ToeneFindenGameManager : MonoBehaviour
     public void RegisterBackButton()
     {
         // Replaces any earlier back-button action with ending this round.
-        Singleton<CylevexGameManager>.instance.currentAndroidBackButton = new UnityEngine.Events.UnityAction(() => { EndGameNow();  });
+        Singleton<CylevexGameManager>.instance.currentAndroidBackButton = () => { EndGameNow(); };
     }
 
     private void Start()

@@ -30,7 +30,7 @@ public class TonFindenXylophon : MonoBehaviour, IBeginDragHandler, IEventSystemH
     public bool IsDownward()
     {
         m_GameManager.ResetInteractionTimer();
-        AnimatorClipInfo[] animatorinfo = (m_SchlaegerAnimator.GetCurrentAnimatorClipInfo(0));
+        AnimatorClipInfo[] animatorinfo = m_SchlaegerAnimator.GetCurrentAnimatorClipInfo(0);
         foreach (AnimatorClipInfo animationInfo in animatorinfo)
         {
             if (animationInfo.clip.name.Equals("schlag"))

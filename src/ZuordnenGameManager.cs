@@ -125,8 +125,7 @@ public class ZuordnenGameManager : MonoBehaviour
     public void RegisterBackButton()
     {
         //attach back button action to global close popup
-        var singleton = Singleton<CylevexGameManager>.instance;
-        singleton.currentAndroidBackButton = () =>
+        Singleton<CylevexGameManager>.instance.currentAndroidBackButton = () =>
         {
             EndGameNow();
         };
@@ -150,7 +149,7 @@ public class ZuordnenGameManager : MonoBehaviour
         m_TxtScore.SetText(score.ToString(), 0f);
 
         m_DragKarte.gameObject.SetActive(true);
-        m_AfeenHalteKarte.gameObject.SetActive(true);
+        m_AfeenHalteKarte.SetActive(true);
 
         m_TimeLeftSlider.value = 1;
         m_TimeSliderColor.color = m_TimeSliderDefaultColor;
@@ -221,7 +220,7 @@ public class ZuordnenGameManager : MonoBehaviour
         GameRunning = false;
         m_DragKarte.StopDrag();
         m_DragKarte.gameObject.SetActive(false);
-        m_AfeenHalteKarte.gameObject.SetActive(false);
+        m_AfeenHalteKarte.SetActive(false);
 
         Singleton<CylevexGameManager>.instance.EndGame(score, Singleton<CylevexGameManager>.instance.currentRaum);
     }
